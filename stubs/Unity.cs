@@ -144,9 +144,8 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
-
-        public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
+        // Nothing here disables a behaviour, so only its object's activity counts.
+        public bool isActiveAndEnabled { get { return gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -209,7 +208,7 @@ namespace UnityEngine
         internal static bool IsDown(KeyCode key) { return down.Contains(key); }
 
         /// <summary>
-        /// Runs one frame that lasts the given seconds: Update on every enabled MonoBehaviour of an
+        /// Runs one frame that lasts the given seconds: Update on every MonoBehaviour of an
         /// active object, then LateUpdate on each.
         /// </summary>
         public static void RunFrame(float seconds)
