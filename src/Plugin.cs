@@ -204,6 +204,9 @@ namespace HideEarlyWinText
                 h.IsPlaceholder = reason == ReasonPlaceholder;
                 h.Description = reason + ": " + PathOf(t.transform) + " \"" + Shorten(OneLine(t.text)) + "\"";
                 Hide(h);
+                // An untouched text (e.g. still at alpha 0 before a fade-in) is not stored, so a
+                // later scan hides it once it becomes visible.
+                if (!h.Touched) continue;
                 hiddenTexts[id] = h;
                 Logger.LogInfo("Hidden -> " + h.Description);
             }

@@ -101,7 +101,11 @@ namespace HideEarlyWinText.Tests
             TextMeshProUGUI reward = UiText(announcement, "Reward", "+5");
             Renderer sparkle = Child(announcement, "Sparkle").AddComponent<Renderer>();
             TextMeshProUGUI score = UiText(screen, "Score", "3 : 1");
+            // The banner starts a fade-in from alpha 0.
+            banner.GetComponent<CanvasRenderer>().SetAlpha(0f);
             Load();
+            Frames(2);
+            banner.GetComponent<CanvasRenderer>().SetAlpha(1f);
             Frames(2);
             Assert.Equal(new[] { 0f, 0f, 0f, 0f, 1f }, new[] { Alpha(banner), icon.GetAlpha(), shadow.GetAlpha(), Alpha(reward), Alpha(score) });
             Assert.False(sparkle.enabled);
