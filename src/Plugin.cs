@@ -518,7 +518,7 @@ namespace HideEarlyWinText
                 TMP_Text t = c.GetComponent<TMP_Text>();
                 if (t != null) sb.Append(" | text=\"").Append(Shorten(OneLine(t.text))).Append("\"");
 
-                UnityEngine.UI.Image img = c.GetComponent<UnityEngine.UI.Image>();
+                Image img = c.GetComponent<Image>();
                 if (img != null && img.sprite != null) sb.Append(" | sprite=").Append(img.sprite.name);
 
                 sb.AppendLine();
